@@ -1,0 +1,10 @@
+namespace GameLauncher
+{
+    internal enum LauncherStatus
+    {
+        ready,
+        failed,
+        downloadingGame,
+        downloadingUpdate
+    }
+}
