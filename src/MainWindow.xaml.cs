@@ -139,6 +139,10 @@ namespace GameLauncher
         {
             try
             {
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
                 string onlineVersion = ((Version)e.UserState).ToString();
                 ZipFile.ExtractToDirectory(gameZip, rootPath, true);
                 File.Delete(gameZip);
@@ -155,6 +159,10 @@ namespace GameLauncher
         {
             try
             {
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
                 string onlineVersion = ((Version)e.UserState).ToString();
                 ZipFile.ExtractToDirectory(gameZip, rootPath, true);
                 File.Delete(gameZip);
