@@ -107,7 +107,7 @@ namespace GameLauncher
                 {
                     Status = LauncherStatus.downloadingUpdate;
                     _onlineVersion = new Version(webClient.DownloadString("https://game-portal.example/patch/version.txt"));
-                    downloadUrl = webClient.DownloadString("https://game-portal.example/patch/url.txt").ToString();
+                    downloadUrl = webClient.DownloadString("https://game-portal.example/patch/url.txt");
                     webClient.DownloadProgressChanged += ((object s, DownloadProgressChangedEventArgs e) =>
                     {
                         prg.Value = e.ProgressPercentage;
@@ -119,7 +119,7 @@ namespace GameLauncher
                 {
                     Status = LauncherStatus.downloadingGame;
                     _onlineVersion = new Version(webClient.DownloadString("https://game-portal.example/patch/gameversion.txt"));
-                    downloadUrl = webClient.DownloadString("https://game-portal.example/patch/gameurl.txt").ToString();
+                    downloadUrl = webClient.DownloadString("https://game-portal.example/patch/gameurl.txt");
                     webClient.DownloadProgressChanged += ((object s, DownloadProgressChangedEventArgs e) =>
                     {
                         prg.Value = e.ProgressPercentage;
