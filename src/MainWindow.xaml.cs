@@ -30,7 +30,7 @@ namespace GameLauncher
                 {
                     case LauncherStatus.ready:
                         lblStat.Content = "Update Completed!";
-                        imgPl.Source = new BitmapImage(new Uri("playbutton_enabled.png", UriKind.Relative));
+                        imgPlay.Source = new BitmapImage(new Uri("playbutton_enabled.png", UriKind.Relative));
                         break;
                     case LauncherStatus.failed:
                         lblStat.Content = "Update Failed, Retry";
@@ -48,11 +48,11 @@ namespace GameLauncher
         public MainWindow()
         {
             InitializeComponent();
-            btn1.Click += new RoutedEventHandler(btn1_Click);
-            imgPl.MouseDown += new MouseButtonEventHandler(imgPl_Click);
-            imgPl.MouseEnter += new MouseEventHandler(imgPl_MouseEnter);
-            imgPl.MouseLeave += new MouseEventHandler(imgPl_MouseLeave);
-            imgPl.Source = new BitmapImage(new Uri("playbutton_disabled.png", UriKind.Relative));
+            btnExit.Click += new RoutedEventHandler(btnExit_Click);
+            imgPlay.MouseDown += new MouseButtonEventHandler(imgPlay_Click);
+            imgPlay.MouseEnter += new MouseEventHandler(imgPlay_MouseEnter);
+            imgPlay.MouseLeave += new MouseEventHandler(imgPlay_MouseLeave);
+            imgPlay.Source = new BitmapImage(new Uri("playbutton_disabled.png", UriKind.Relative));
 
             rootPath = Directory.GetCurrentDirectory();
             versionFile = System.IO.Path.Combine(rootPath, "Version.txt");
@@ -188,7 +188,7 @@ namespace GameLauncher
             }
         }
 
-        private void imgPl_Click(object sender, RoutedEventArgs e)
+        private void imgPlay_Click(object sender, RoutedEventArgs e)
         {
             bool isRunning = false;
 
@@ -217,7 +217,7 @@ namespace GameLauncher
             }
         }
 
-        private void btn1_Click(object sender, RoutedEventArgs e)
+        private void btnExit_Click(object sender, RoutedEventArgs e)
         {
             if(Status == LauncherStatus.ready)
             {
@@ -233,7 +233,7 @@ namespace GameLauncher
             }
         }
 
-        private void wbclk_Click(object sender, RoutedEventArgs e)
+        private void imgRegister_Click(object sender, RoutedEventArgs e)
         {
             Process.Start("explorer", "https://game-portal.example/register.php");
         }
@@ -246,19 +246,19 @@ namespace GameLauncher
             }
         }
 
-        private void imgPl_MouseEnter(object sender, MouseEventArgs e)
+        private void imgPlay_MouseEnter(object sender, MouseEventArgs e)
         {
             if (Status == LauncherStatus.ready)
             {
-                imgPl.Source = new BitmapImage(new Uri("playbutton_enabled_hover.png", UriKind.Relative));
+                imgPlay.Source = new BitmapImage(new Uri("playbutton_enabled_hover.png", UriKind.Relative));
             }
         }
 
-        private void imgPl_MouseLeave(object sender, MouseEventArgs e)
+        private void imgPlay_MouseLeave(object sender, MouseEventArgs e)
         {
             if (Status == LauncherStatus.ready)
             {
-                imgPl.Source = new BitmapImage(new Uri("playbutton_enabled.png", UriKind.Relative));
+                imgPlay.Source = new BitmapImage(new Uri("playbutton_enabled.png", UriKind.Relative));
             }
         }
     }
